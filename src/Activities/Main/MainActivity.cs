@@ -42,6 +42,7 @@ namespace JalbeTor.Warraider.Activities.Main
     public class MainActivity : AppCompatActivity
     {
         private ScannedNetworksListAdapter _scannedNetworksListAdapter;
+        private ScannedNetworksListAdapter _checkedNetworksListAdapter;
 
         public MainActivity()
         {
@@ -66,6 +67,10 @@ namespace JalbeTor.Warraider.Activities.Main
             _scannedNetworksListAdapter = new ScannedNetworksListAdapter(this);
             FindViewById<ListView>(Resource.Id.scannedNetworks).Adapter =
                 _scannedNetworksListAdapter;
+
+            _checkedNetworksListAdapter = new ScannedNetworksListAdapter(this);
+            FindViewById<ListView>(Resource.Id.checkedNetworks).Adapter =
+                _checkedNetworksListAdapter;
         }
 
         protected override void OnStart()
@@ -185,7 +190,9 @@ namespace JalbeTor.Warraider.Activities.Main
 
         private void UpdateCheckedNetworksList()
         {
-
+            _checkedNetworksListAdapter.Items.Clear();
+            _checkedNetworksListAdapter.Items.AddRange(Presenter.CheckedNetworks);
+            _checkedNetworksListAdapter.NotifyDataSetChanged();
         }
 
         private void UpdateStartStopSwitch()
