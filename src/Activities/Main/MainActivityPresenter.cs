@@ -273,11 +273,7 @@ namespace JalbeTor.Warraider.Activities.Main
                 switch (network.ConnectivityState)
                 {
                     case NetworkConnectivityState.Disconnected:
-                        result = "Disconnected";
-                        break;
                     case NetworkConnectivityState.InternetUplinkUnavailable:
-                        // Disconnected always reads Disconnected, unlike its colour, which follows
-                        // scanning.
                         result = Manager.Agent.IsScanning ? "Scanning" : "Disconnected";
                         break;
                     case NetworkConnectivityState.NetworkConnectionLost:
