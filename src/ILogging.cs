@@ -1,5 +1,3 @@
-using JalbeTor.Warraider;
-
 namespace JalbeTor.Warraider
 {
     /// <summary>

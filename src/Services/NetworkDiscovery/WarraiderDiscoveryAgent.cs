@@ -7,8 +7,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Android.Content;
 using Android.Net.Wifi;
-using JalbeTor.Warraider;
-using JalbeTor.Warraider.Activities.Main;
 
 namespace JalbeTor.Warraider.Services.NetworkDiscovery
 {
