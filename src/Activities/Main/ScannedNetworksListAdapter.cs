@@ -47,15 +47,15 @@ namespace JalbeTor.Warraider.Activities.Main
         {
             itemView.Visibility = ViewStates.Visible;
 
-            int colorResourceId = ContextCompat.GetColor(_context, GetColorResourceIdFromNetwork(network));
+            int color = ContextCompat.GetColor(_context, GetColorResourceIdFromNetwork(network));
 
             var wifiLevelImageView = itemView.FindViewById<ImageView>(Resource.Id.wifiLevelImageView);
             wifiLevelImageView.SetImageResource(GetImageViewResourceIdFromNetwork(network));
-            wifiLevelImageView.SetColorFilter(new Color(colorResourceId));
+            wifiLevelImageView.SetColorFilter(new Color(color));
 
             var ssidTextView = itemView.FindViewById<TextView>(Resource.Id.ssidTextView);
             ssidTextView.Text = network?.Ssid;
-            ssidTextView.SetTextColor(new Color(colorResourceId));
+            ssidTextView.SetTextColor(new Color(color));
         }
             
         private int GetImageViewResourceIdFromNetwork(WifiNetwork network)
@@ -66,10 +66,10 @@ namespace JalbeTor.Warraider.Activities.Main
             {
                 // Maps 0–100 % to 0–5 bars by rounding up; e.g. 41 % gives ceil(2.05) = 3, 0 %
                 // gives 0.
-                double levelPct = Math.Ceiling(network.LevelPercentage / 100d * 5d);
+                double levelBars = Math.Ceiling(network.LevelPercentage / 100d * 5d);
                 bool isEncrypted = (network.Security != WifiNetworkSecurity.None);
                 // GetIdentifier returns 0 if no drawable with this built name exists.
-                resourceName = $"ic_signal_wifi_{levelPct}_bar{(isEncrypted ? "_lock" : string.Empty)}_black_24dp";
+                resourceName = $"ic_signal_wifi_{levelBars}_bar{(isEncrypted ? "_lock" : string.Empty)}_black_24dp";
             }
             else
             {
