@@ -24,7 +24,7 @@ namespace Android.OS
 	public class Bundle { }
 	public interface IBinder { }
 	public class Binder : Java.Lang.Object, IBinder { }
-	public enum BuildVersionCodes { NMr1 = 25 }
+	public enum BuildVersionCodes { Lollipop = 21, NMr1 = 25 }
 
 	public static class Build
 	{

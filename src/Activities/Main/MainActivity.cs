@@ -198,7 +198,7 @@ namespace JalbeTor.Warraider.Activities.Main
         private void UpdateStartStopSwitch()
         {
             // Text is only shown from API 21 up.
-            if ((int) Android.OS.Build.VERSION.SdkInt >= 21 /* API 21 */)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
             {
                 var switchWidget = FindViewById<Switch>(Resource.Id.startStopSwitch);
                 switchWidget.Text = switchWidget.Checked ? "On" : "Off";
